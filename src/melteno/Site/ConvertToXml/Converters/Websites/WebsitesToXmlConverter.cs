@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using System.Xml.Linq;
+using melteno.sdk.Models;
+
+namespace Melteno.Site.ConvertToXml.Converters.Websites {
+    /// <summary>
+    /// Converts a sequence of websites into one XML document.
+    /// </summary>
+    public interface WebsitesToXmlConverter {
+        XDocument Convert(IEnumerable<WebsiteDto> sites);
+    }
+}

@@ -1,0 +1,13 @@
+using System.Xml.Linq;
+using melteno.sdk.Models;
+
+namespace Melteno.Site.XmlConverters.ConvertToXml.Converters.RecordConfig
+{
+    /// <summary>
+    /// Turns an array of record templates into one XML document.
+    /// </summary>
+    public interface RecordConfigToXmlConverter
+    {
+        XDocument Convert(RecordTemplateDto[] recordTemplates);
+    }
+}

@@ -12,7 +12,6 @@ using System.Net;
 using System.Text;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using MeltenoXml;
 
 namespace melteno.Site.Managers
 {
@@ -242,9 +241,9 @@ namespace melteno.Site.Managers
         { }
         public XmlManager(FileInfo path, Cache cache)
         {
-            // A path containing '/' is treated as a virtual path and mapped through the current
-            // request, so this needs a live HttpContext.
-            if (path.ToString().Contains("/"))
+            // A path containing '/' that is no existing file is treated as a virtual path and
+            // mapped through the current request, so this needs a live HttpContext.
+            if (!path.Exists && path.ToString().Contains("/"))
                 path = new FileInfo(HttpContext.Current.Request.MapPath(path.ToString()));
 
             // If the file does not exist, Xml, Path and CacheKey all stay null.

@@ -34,7 +34,8 @@ namespace Melteno.Site.Managers {
 
 		public XslManager(FileInfo path) : this(path, null) { }
 		public XslManager(FileInfo path, Cache cache) {
-			if (path.ToString().Contains("/")) {
+			// A path containing '/' that is no existing file is a virtual path, mapped through the request.
+			if (!path.Exists && path.ToString().Contains("/")) {
 				path = new FileInfo(HttpContext.Current.Request.MapPath(path.ToString()));
 			}
 			if (path.Exists) {

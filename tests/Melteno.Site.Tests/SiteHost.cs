@@ -1,0 +1,136 @@
+namespace Melteno.Site.Tests
+{
+    using System;
+    using System.Collections.Specialized;
+    using System.IO;
+    using System.Text;
+    using System.Threading;
+    using System.Web;
+    using System.Web.Hosting;
+
+    /// <summary>
+    /// Runs the site in-process as ASP.NET runs it under Mono: an application domain on the web
+    /// root src/ with its web.config and bin/, requests through HttpRuntime.
+    /// </summary>
+    public class SiteHost : MarshalByRefObject
+    {
+        public static readonly string WebRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/"));
+
+        private static SiteHost instance;
+
+        public static SiteHost Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    var temp = Path.Combine(Path.GetTempPath(), "melteno-site-tests");
+                    var setup = new AppDomainSetup
+                    {
+                        ApplicationBase = WebRoot,
+                        ConfigurationFile = Path.Combine(WebRoot, "web.config"),
+                        PrivateBinPath = "bin",
+                        PrivateBinPathProbe = "*",
+                        ApplicationName = "melteno-site-tests",
+                        DynamicBase = temp,
+                        CachePath = temp,
+                    };
+                    var domain = AppDomain.CreateDomain("melteno-site", null, setup);
+                    Directory.CreateDirectory(domain.DynamicDirectory);
+                    domain.SetData(".appDomain", "*");
+                    domain.SetData(".appPath", WebRoot);
+                    domain.SetData(".appVPath", "/");
+                    domain.SetData(".appId", "melteno-site");
+                    domain.SetData(".domainId", "melteno-site");
+                    domain.SetData(".hostingVirtualPath", "/");
+                    domain.SetData(".hostingInstallDir", Path.GetDirectoryName(typeof(HttpRuntime).Assembly.Location));
+                    domain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
+                    // Mono shares an assembly loaded from one path between domains; a copy keeps the
+                    // site's domain from binding the tests' references.
+                    var copy = Path.Combine(domain.DynamicDirectory, Path.GetFileName(typeof(SiteHost).Assembly.Location));
+                    File.Copy(typeof(SiteHost).Assembly.Location, copy, true);
+                    instance = (SiteHost)domain.CreateInstanceFromAndUnwrap(copy, typeof(SiteHost).FullName);
+                }
+                return instance;
+            }
+        }
+
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// Answers a GET of the page with the query, as the host does.
+        /// </summary>
+        public Response Get(string page, string query = "")
+        {
+            var output = new StringWriter();
+            var request = new Request(page, query, output);
+            HttpRuntime.ProcessRequest(request);
+            request.Done.WaitOne(TimeSpan.FromSeconds(20));
+            return new Response { Status = request.Status, Body = output.ToString() };
+        }
+
+        /// <summary>
+        /// The data document that XmlSourceBuilder builds for a page, with a request that carries
+        /// the query and, when given, a posted form.
+        /// </summary>
+        public string DataDocument(int? pageId, string query, string form = null)
+        {
+            HttpContext.Current = new HttpContext(new Request("Default.aspx", query, new StringWriter(), form));
+            return new XmlSourceBuilder().Build(pageId, TreeBuilder.Build()).Xml.OuterXml;
+        }
+
+        [Serializable]
+        public class Response
+        {
+            public int Status { get; set; }
+            public string Body { get; set; }
+        }
+
+        private class Request : SimpleWorkerRequest
+        {
+            private readonly byte[] form;
+
+            public Request(string page, string query, TextWriter output, string form = null)
+                : base(page, query, output)
+            {
+                this.form = form == null ? null : Encoding.UTF8.GetBytes(form);
+            }
+
+            public ManualResetEvent Done { get; } = new ManualResetEvent(false);
+
+            public int Status { get; private set; } = 200;
+
+            public override string GetHttpVerbName() => form == null ? "GET" : "POST";
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                if (form == null)
+                    return base.GetKnownRequestHeader(index);
+                if (index == HeaderContentType)
+                    return "application/x-www-form-urlencoded";
+                return index == HeaderContentLength ? form.Length.ToString() : base.GetKnownRequestHeader(index);
+            }
+
+            public override byte[] GetPreloadedEntityBody() => form;
+
+            public override int GetPreloadedEntityBodyLength() => form?.Length ?? 0;
+
+            public override bool IsEntireEntityBodyIsPreloaded() => form != null;
+
+            public override void SendStatus(int statusCode, string statusDescription)
+            {
+                Status = statusCode;
+                base.SendStatus(statusCode, statusDescription);
+            }
+
+            public override void EndOfRequest()
+            {
+                base.EndOfRequest();
+                Done.Set();
+            }
+        }
+    }
+}

@@ -35,6 +35,23 @@ check "about page" /about.aspx 200 "<h1>About</h1>" '<li class="ispath"><a href=
 check "child page by its name" /team.aspx 200 "<h1>Team</h1>" '<li class="inpath"><a href="Default.aspx?id=pages/about">About' '<li class="ispath"><a href="Default.aspx?id=pages/team">Team'
 check "unknown page" /nothing.aspx 404
 
+# png NAME QUERY: Text.axd answers image/png; an empty QUERY's answer must have an empty body.
+png() {
+    local name=$1 query=$2 headers size
+    headers=$(curl -s -D - -o .text.png "http://127.0.0.1:8080/Text.axd?$query")
+    size=$(stat -c %s .text.png); rm -f .text.png
+    local ok=0
+    if [ "$3" = empty ]; then [ "$size" = 0 ] && ok=1; else [ "$size" -gt 0 ] && ok=1; fi
+    grep -qi '^content-type: image/png' <<<"$headers" || ok=0
+    if [ $ok = 1 ]; then
+        passed=$((passed + 1)); echo "ok    $name"
+    else
+        failed=$((failed + 1)); echo "FAIL  $name"
+    fi
+}
+png "text as an image" "t=Hello&x=cms/Data/fonts/default.xml" image
+png "font file outside the application" "t=Hello&x=/etc/hostname" empty
+
 kill $site; wait $site 2>/dev/null
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]

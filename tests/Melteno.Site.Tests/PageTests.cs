@@ -53,7 +53,7 @@ namespace Melteno.Site.Tests
             Assert.Null(tree.Attribute("inpath"));
             Assert.Equal("true", tree.XPathSelectElement("wxp[@id=3]|wxp/wxp[@id=3]").Attribute("ispath")?.Value);
             Assert.Equal("true", tree.XPathSelectElement("wxp[@id=2]").Attribute("inpath")?.Value);
-            Assert.Empty(tree.XPathSelectElement("wxp[@id=1]").Attributes().Where(x => x.Name == "ispath" || x.Name == "inpath"));
+            Assert.DoesNotContain(tree.XPathSelectElement("wxp[@id=1]").Attributes(), x => x.Name == "ispath" || x.Name == "inpath");
         }
 
         [Fact]

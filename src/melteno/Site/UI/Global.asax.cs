@@ -36,8 +36,12 @@ namespace melteno.site.UI
                 if (path == context.Request.Path)
                     return;
 
+                // Only .aspx requests are rewritten; handlers such as Text.axd are left as they are.
+                if (!path.EndsWith(".aspx", StringComparison.OrdinalIgnoreCase))
+                    return;
+
                 int i = 0;
-                // Drops a 5-character extension such as ".aspx". For example, "/about.aspx" gives
+                // Drops the 5-character extension ".aspx". For example, "/about.aspx" gives
                 // i=1 and l=5, so name is "about". Paths in subfolders keep their slashes, as in
                 // "news/item".
                 int l = path.Length - 5;

@@ -34,6 +34,8 @@ check "home page at /" / 200 "<h1>Home</h1>" '<li class="ispath"><a href="Defaul
 check "about page" /about.aspx 200 "<h1>About</h1>" '<li class="ispath"><a href="Default.aspx?id=pages/about">About' "We opened an office" "We are hiring"
 check "child page by its name" /team.aspx 200 "<h1>Team</h1>" '<li class="inpath"><a href="Default.aspx?id=pages/about">About' '<li class="ispath"><a href="Default.aspx?id=pages/team">Team'
 check "unknown page" /nothing.aspx 404
+check "newsletter page" "/Newsletter.aspx?id=newsletters/2026-12" 200 "<h1>December 2026</h1>"
+check "newsletter without its folder" "/Newsletter.aspx?id=newsletters/none" 404
 
 # png NAME QUERY: Text.axd answers image/png; an empty QUERY's answer must have an empty body.
 png() {

@@ -7,6 +7,8 @@ namespace Melteno.Site.Tests
     using System.Threading;
     using System.Web;
     using System.Web.Hosting;
+    using System.Web.UI;
+    using melteno.site.UI;
 
     /// <summary>
     /// Runs the site in-process as ASP.NET runs it under Mono: an application domain on the web
@@ -16,43 +18,38 @@ namespace Melteno.Site.Tests
     {
         public static readonly string WebRoot = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/"));
 
-        private static SiteHost instance;
+        private static readonly Lazy<SiteHost> instance = new Lazy<SiteHost>(Create);
 
-        public static SiteHost Instance
+        public static SiteHost Instance => instance.Value;
+
+        private static SiteHost Create()
         {
-            get
+            var temp = Path.Combine(Path.GetTempPath(), "melteno-site-tests");
+            var setup = new AppDomainSetup
             {
-                if (instance == null)
-                {
-                    var temp = Path.Combine(Path.GetTempPath(), "melteno-site-tests");
-                    var setup = new AppDomainSetup
-                    {
-                        ApplicationBase = WebRoot,
-                        ConfigurationFile = Path.Combine(WebRoot, "web.config"),
-                        PrivateBinPath = "bin",
-                        PrivateBinPathProbe = "*",
-                        ApplicationName = "melteno-site-tests",
-                        DynamicBase = temp,
-                        CachePath = temp,
-                    };
-                    var domain = AppDomain.CreateDomain("melteno-site", null, setup);
-                    Directory.CreateDirectory(domain.DynamicDirectory);
-                    domain.SetData(".appDomain", "*");
-                    domain.SetData(".appPath", WebRoot);
-                    domain.SetData(".appVPath", "/");
-                    domain.SetData(".appId", "melteno-site");
-                    domain.SetData(".domainId", "melteno-site");
-                    domain.SetData(".hostingVirtualPath", "/");
-                    domain.SetData(".hostingInstallDir", Path.GetDirectoryName(typeof(HttpRuntime).Assembly.Location));
-                    domain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
-                    // Mono shares an assembly loaded from one path between domains; a copy keeps the
-                    // site's domain from binding the tests' references.
-                    var copy = Path.Combine(domain.DynamicDirectory, Path.GetFileName(typeof(SiteHost).Assembly.Location));
-                    File.Copy(typeof(SiteHost).Assembly.Location, copy, true);
-                    instance = (SiteHost)domain.CreateInstanceFromAndUnwrap(copy, typeof(SiteHost).FullName);
-                }
-                return instance;
-            }
+                ApplicationBase = WebRoot,
+                ConfigurationFile = Path.Combine(WebRoot, "web.config"),
+                PrivateBinPath = "bin",
+                PrivateBinPathProbe = "*",
+                ApplicationName = "melteno-site-tests",
+                DynamicBase = temp,
+                CachePath = temp,
+            };
+            var domain = AppDomain.CreateDomain("melteno-site", null, setup);
+            Directory.CreateDirectory(domain.DynamicDirectory);
+            domain.SetData(".appDomain", "*");
+            domain.SetData(".appPath", WebRoot);
+            domain.SetData(".appVPath", "/");
+            domain.SetData(".appId", "melteno-site");
+            domain.SetData(".domainId", "melteno-site");
+            domain.SetData(".hostingVirtualPath", "/");
+            domain.SetData(".hostingInstallDir", Path.GetDirectoryName(typeof(HttpRuntime).Assembly.Location));
+            domain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
+            // Mono shares an assembly loaded from one path between domains; a copy keeps the
+            // site's domain from binding the tests' references.
+            var copy = Path.Combine(domain.DynamicDirectory, Path.GetFileName(typeof(SiteHost).Assembly.Location));
+            File.Copy(typeof(SiteHost).Assembly.Location, copy, true);
+            return (SiteHost)domain.CreateInstanceFromAndUnwrap(copy, typeof(SiteHost).FullName);
         }
 
         public override object InitializeLifetimeService()
@@ -80,6 +77,36 @@ namespace Melteno.Site.Tests
         {
             HttpContext.Current = new HttpContext(new Request("Default.aspx", query, new StringWriter(), form));
             return new XmlSourceBuilder().Build(pageId, TreeBuilder.Build()).Xml.OuterXml;
+        }
+
+        /// <summary>
+        /// A newsletter for one recipient, rendered as a caller outside any page request does.
+        /// </summary>
+        public string RenderNewsletter(string email, string name, string id, string read, string optIn, string optOut, string host)
+        {
+            var context = new HttpContext(new Request("Default.aspx", "", new StringWriter()));
+            var html = new StringWriter();
+            new NewsletterRenderer(email, name, id, read, optIn, optOut, HttpRuntime.AppDomainAppPath, host, context, null).RenderControl(new HtmlTextWriter(html));
+            return html.ToString();
+        }
+
+        /// <summary>
+        /// The data document of a newsletter.
+        /// </summary>
+        public string NewsletterDocument(string id)
+        {
+            var context = new HttpContext(new Request("Default.aspx", "", new StringWriter()));
+            return new NewsletterProbe(id, HttpRuntime.AppDomainAppPath, context).Document;
+        }
+
+        private class NewsletterProbe : NewsletterRenderer
+        {
+            public NewsletterProbe(string id, string physicalApplicationPath, HttpContext context)
+                : base(id, null, null, null, physicalApplicationPath, "http://localhost", context)
+            {
+            }
+
+            public string Document => Xml?.Xml.OuterXml;
         }
 
         [Serializable]

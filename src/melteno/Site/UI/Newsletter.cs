@@ -33,7 +33,7 @@ namespace melteno.site.UI
                     DirectoryInfo path = new DirectoryInfo(this.DataRoot + this.PagePath.Replace("/", "\\"));
                     if (path.Exists)
                     {
-                        this.xml = new XmlManager("<?xml version=\"1.0\" encoding=\"utf-8\" ?><data><parent /><newsletter /></data>");
+                        this.xml = new XmlManager("<?xml version=\"1.0\" encoding=\"utf-8\" ?><data><parent /><newsletter /><app /></data>");
                         this.xml.Merge(new XmlManager(new FileInfo(path.FullName + "\\..\\newsletter.wxnlc")).Xml, "/data/parent");
                         this.xml.Merge(new XmlManager(new FileInfo(path.FullName + "\\newsletter.wxnl")).Xml, "/data/newsletter");
 

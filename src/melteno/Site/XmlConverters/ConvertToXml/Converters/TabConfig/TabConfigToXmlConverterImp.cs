@@ -10,7 +10,7 @@ namespace Melteno.Site.XmlConverters.ConvertToXml.Converters.TabConfig
     /// Builds one &lt;tab id name&gt; element with a child per field, named after the field's Type.
     /// _element holds the tab being built, so one instance must not run two Convert calls at once.
     /// </summary>
-    public class TabConfigToXmlConverterImp : Melteno.Site.ConvertToXml.Converters.TabConfig.TabConfigToXmlConverter
+    public class TabConfigToXmlConverterImp : Melteno.Site.ConvertToXml.Converters.TabConfig.TabConfigToXmlConverter, TabConfigToXmlConverter
     {
         private XElement _element;
         

@@ -9,6 +9,7 @@ namespace Melteno.Site.Tests
     using System.Web.Hosting;
     using System.Web.UI;
     using melteno.site.UI;
+    using melteno.Site.Managers;
 
     /// <summary>
     /// Runs the site in-process as ASP.NET runs it under Mono: an application domain on the web
@@ -97,6 +98,18 @@ namespace Melteno.Site.Tests
         {
             var context = new HttpContext(new Request("Default.aspx", "", new StringWriter()));
             return new NewsletterProbe(id, HttpRuntime.AppDomainAppPath, context).Document;
+        }
+
+        /// <summary>
+        /// Validates a posted form against the rules inside a request of the site, as a page does,
+        /// and gives the rule document afterwards.
+        /// </summary>
+        public string Validate(string rules, string form, string botCheck)
+        {
+            HttpContext.Current = new HttpContext(new Request("Default.aspx", "", new StringWriter(), form));
+            var validator = new Melteno.Site.Helpers.Validator(new XmlManager(rules), HttpContext.Current.Request.Form, true);
+            validator.IsValid(botCheck);
+            return validator.Xml.Xml.OuterXml;
         }
 
         private class NewsletterProbe : NewsletterRenderer

@@ -143,8 +143,9 @@ namespace Melteno.Site.Helpers
                 }
             }
 
-            XmlNode formValidator = Xml.GetNode("/validator");
-            formValidator.AddAttribute("valid", valid ? "true" : "false");
+            // Without a loaded rule file there is no document to mark.
+            XmlNode formValidator = Xml?.GetNode("/validator");
+            formValidator?.AddAttribute("valid", valid ? "true" : "false");
 
             // Actions run only when every field passed, in document order.
             if (valid)

@@ -10,6 +10,8 @@ namespace Melteno.Site.Tests
     using System.Web.UI;
     using melteno.site.UI;
     using melteno.Site.Managers;
+    using Melteno.Site.Helpers;
+    using Melteno.Site.Managers;
 
     /// <summary>
     /// Runs the site in-process as ASP.NET runs it under Mono: an application domain on the web
@@ -112,6 +114,35 @@ namespace Melteno.Site.Tests
             return validator.Xml.Xml.OuterXml;
         }
 
+        /// <summary>
+        /// Transforms a data document with a template inside a request of the site, the helpers
+        /// bound to the extension namespaces that the site's pages give them.
+        /// </summary>
+        public string Transform(string template, string data = "<data />")
+        {
+            HttpContext.Current = new HttpContext(new Request("Default.aspx", "", new StringWriter()));
+            var extensions = new XslManager.ExtensionObjects
+            {
+                new XslManager.ExtensionObject("urn:melteno:url", new UrlHelper()),
+                new XslManager.ExtensionObject("urn:melteno:xml", new XmlHelper()),
+                new XslManager.ExtensionObject("urn:melteno:string", new StringHelper()),
+            };
+            return new XslManager(new XmlManager(template).Xml).Transform(new XmlManager(data).Xml, extensions, null);
+        }
+
+        /// <summary>
+        /// Sets, reads and deletes cookies in one request that carries the cookie header.
+        /// </summary>
+        public string[] Cookies(string cookieHeader)
+        {
+            HttpContext.Current = new HttpContext(new Request("Default.aspx", "", new StringWriter(), cookies: cookieHeader));
+            var before = CookieHelper.Get("seen")?.Value;
+            var set = CookieHelper.Set("theme", "dark");
+            CookieHelper.Delete("seen");
+            var response = HttpContext.Current.Response.Cookies;
+            return new[] { before, CookieHelper.Get("theme")?.Value, set.Path, response["theme"].Value, response["seen"].Expires < DateTime.Now ? "expired" : "kept", CookieHelper.Get("seen")?.Value };
+        }
+
         private class NewsletterProbe : NewsletterRenderer
         {
             public NewsletterProbe(string id, string physicalApplicationPath, HttpContext context)
@@ -133,10 +164,13 @@ namespace Melteno.Site.Tests
         {
             private readonly byte[] form;
 
-            public Request(string page, string query, TextWriter output, string form = null)
+            private readonly string cookies;
+
+            public Request(string page, string query, TextWriter output, string form = null, string cookies = null)
                 : base(page, query, output)
             {
                 this.form = form == null ? null : Encoding.UTF8.GetBytes(form);
+                this.cookies = cookies;
             }
 
             public ManualResetEvent Done { get; } = new ManualResetEvent(false);
@@ -147,6 +181,8 @@ namespace Melteno.Site.Tests
 
             public override string GetKnownRequestHeader(int index)
             {
+                if (index == HeaderCookie && cookies != null)
+                    return cookies;
                 if (form == null)
                     return base.GetKnownRequestHeader(index);
                 if (index == HeaderContentType)

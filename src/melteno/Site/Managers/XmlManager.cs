@@ -427,7 +427,6 @@ namespace melteno.Site.Managers
         {
             XmlNode src = string.IsNullOrEmpty(newName) ? GetNode(xpathSrc) : Rename(xpathSrc, newName);
             XmlNode dest = GetNode(xpathDest);
-            XmlNode destParent = dest.ParentNode;
 
             if (src != null && dest != null && src.NodeType == XmlNodeType.Element && dest.NodeType == XmlNodeType.Element)
             {

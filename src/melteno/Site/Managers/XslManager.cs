@@ -307,7 +307,7 @@ namespace Melteno.Site.Managers {
 				public object Invoke(XsltContext xsltContext, object[] args, XPathNavigator docContext) {
 					XmlNode context = ((IHasXmlNode)docContext).GetNode();
 					string value = null;
-					if (args[0].GetType() == typeof(XPathNodeIterator)) {
+					if (args[0] is XPathNodeIterator) {
 						XPathNodeIterator iterator = (XPathNodeIterator)args[0];
 						if (iterator.MoveNext()) {
 							value = iterator.Current.Value;

@@ -15,7 +15,8 @@ failed=$(sed -nE 's/.*Failed: *([0-9]+).*/\1/p' <<<"$summary")
 
 bash start.sh &
 site=$!
-for _ in $(seq 60); do curl -s -o /dev/null http://127.0.0.1:8080/ && break; sleep 1; done
+# nginx answers 502 until fastcgi-mono-server4 is up.
+for _ in $(seq 90); do [ "$(curl -s -o /dev/null -w '%{http_code}' http://127.0.0.1:8080/)" = 200 ] && break; sleep 1; done
 
 # check NAME URL STATUS [TEXT...]: the answer has the status and holds each text.
 check() {

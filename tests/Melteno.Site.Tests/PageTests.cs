@@ -46,6 +46,16 @@ namespace Melteno.Site.Tests
         }
 
         [Fact]
+        public void APageWhoseTypeHasNoTemplateAnswers404()
+        {
+            var response = SiteHost.Instance.RenderAsType("id=pages/about", "gallery");
+
+            Assert.Equal(404, response.Status);
+            Assert.Equal("", response.Body);
+            Assert.Equal(200, SiteHost.Instance.RenderAsType("id=pages/about", "content").Status);
+        }
+
+        [Fact]
         public void TheCurrentPageIsMarkedIspathAndItsAncestorsInpath()
         {
             var tree = DataDocument(3).XPathSelectElement("/data/tree/pages");

@@ -8,6 +8,7 @@ namespace Melteno.Site.Tests
     using System.Web;
     using System.Web.Hosting;
     using System.Web.UI;
+    using System.Xml;
     using melteno.site.UI;
     using melteno.Site.Managers;
     using Melteno.Site.Helpers;
@@ -141,6 +142,39 @@ namespace Melteno.Site.Tests
             CookieHelper.Delete("seen");
             var response = HttpContext.Current.Response.Cookies;
             return new[] { before, CookieHelper.Get("theme")?.Value, set.Path, response["theme"].Value, response["seen"].Expires < DateTime.Now ? "expired" : "kept", CookieHelper.Get("seen")?.Value };
+        }
+
+        /// <summary>
+        /// Renders the requested page as the site's page does, with its type read as the given one.
+        /// </summary>
+        public Response RenderAsType(string query, string type)
+        {
+            var context = HttpContext.Current = new HttpContext(new Request("Default.aspx", query, new StringWriter()));
+            var html = new StringWriter();
+            var page = new TypedPage(type);
+            context.Handler = page;
+            page.RenderControl(new HtmlTextWriter(html));
+            return new Response { Status = context.Response.StatusCode, Body = html.ToString() };
+        }
+
+        private class TypedPage : melteno.site.UI.Page
+        {
+            private readonly string type;
+
+            public TypedPage(string type)
+            {
+                this.type = type;
+            }
+
+            protected override XmlManager Xml
+            {
+                get
+                {
+                    if (xml == null && base.Xml != null)
+                        ((XmlElement)xml.Xml.SelectSingleNode("/data/currentPage/wxp")).SetAttribute("type", type);
+                    return xml;
+                }
+            }
         }
 
         private class NewsletterProbe : NewsletterRenderer

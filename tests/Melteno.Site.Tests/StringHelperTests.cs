@@ -39,6 +39,13 @@ namespace Melteno.Site.Tests
         }
 
         [Fact]
+        public void AnUnhandledTagKeepsItsPlaceAndTextIsWrittenOnce()
+        {
+            Assert.Equal("<p>Hello<o:p></o:p> world</p>", StringHelper.HtmlToXml("<p>Hello<o:p></o:p> world</p>"));
+            Assert.Equal("<div>a <% x %> b</div>", StringHelper.RepairMarkup("<div>a <% x %> b</div>"));
+        }
+
+        [Fact]
         public void RemovesPartsOfADocument()
         {
             Assert.Equal("<html><body>b</body></html>", StringHelper.RemoveHeadElement("<html><head><title>t</title></head><body>b</body></html>"));

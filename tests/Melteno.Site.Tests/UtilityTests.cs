@@ -74,11 +74,9 @@ namespace Melteno.Site.Tests
         [Fact]
         public void SetsReadsAndDeletesCookiesInARequest()
         {
-            // Mono, unlike .NET, does not copy response cookies into the request, so the request
-            // carries the cookie that is set.
-            var result = SiteHost.Instance.Cookies("seen=yes; theme=light");
-
-            Assert.Equal(new[] { "yes", "dark", "/", "dark", "expired", null }, result);
+            Assert.Equal(new[] { "yes", "dark", "/", "dark", "expired", null }, SiteHost.Instance.Cookies("seen=yes; theme=light"));
+            // A first visit carries no cookie: the value set is read back, and the delete raises no error.
+            Assert.Equal(new[] { null, "dark", "/", "dark", "expired", null }, SiteHost.Instance.Cookies(null));
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Melteno.Site.Helpers {
 				cookie.Expires = DateTime.Now.AddYears(100);
 			}
 			context.Response.Cookies.Add(cookie);
-			context.Request.Cookies[id].Value = value;
+			context.Request.Cookies.Set(cookie);
 			return cookie;
 		}
 		public static HttpCookie Set(string id, string value) {

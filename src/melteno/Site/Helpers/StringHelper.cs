@@ -479,7 +479,6 @@ namespace Melteno.Site.Helpers
             StringBuilder sb = new StringBuilder(htmlText.Length);
             for (Match match = regex.Match(htmlText); match.Success; match = match.NextMatch())
             {
-                sb.Append(htmlText, position, match.Index - position);
                 Match tagMatch = tagRegex.Match(match.Value);
                 if (tagMatch.Success)
                 {
@@ -487,11 +486,12 @@ namespace Melteno.Site.Helpers
                         namespaces.Add(c.Value);
 
                     // A prefixed tag is handled only if its prefix was declared by an xmlns:
-                    // attribute earlier in the text or in the same tag. Otherwise, as when the tag
-                    // does not parse at all, position stays put and the raw tag is copied with the
-                    // following text.
+                    // attribute earlier in the text or in the same tag. Only then is the text before
+                    // it written and position moved on; otherwise, as when the tag does not parse at
+                    // all, the text and the raw tag are copied once, with the following text.
                     if (!tagMatch.Groups["tagNamespace"].Success || namespaces.Contains(tagMatch.Groups["tagNamespace"].Value))
                     {
+                        sb.Append(htmlText, position, match.Index - position);
                         string tagName = tagMatch.Groups["tagName"].Value.ToLower();
                         if (!tagMatch.Groups["closing"].Success)
                         {

@@ -143,7 +143,7 @@ namespace melteno.site.UI
 
         /// <summary>
         /// The physical path of templates/{type}.xsl under DataRoot, {type} being the current
-        /// page's type; empty when the page has no type.
+        /// page's type; empty when the page has no type or its type no template file.
         /// </summary>
         protected virtual String Xsl
         {
@@ -152,7 +152,8 @@ namespace melteno.site.UI
                 if (this.xsl == null)
                 {
                     String type = this.Xml?.GetAttributeValue("/data/currentPage/wxp", "type");
-                    this.xsl = String.IsNullOrEmpty(type) ? String.Empty : Path.Combine(this.DataRoot.FullName, "templates", type + ".xsl");
+                    String path = String.IsNullOrEmpty(type) ? String.Empty : Path.Combine(this.DataRoot.FullName, "templates", type + ".xsl");
+                    this.xsl = File.Exists(path) ? path : String.Empty;
                 }
 
                 return this.xsl;

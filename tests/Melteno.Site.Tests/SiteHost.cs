@@ -132,7 +132,7 @@ namespace Melteno.Site.Tests
         }
 
         /// <summary>
-        /// Sets, reads and deletes cookies in one request that carries the cookie header.
+        /// Sets, reads and deletes cookies in one request that carries the cookie header, or none.
         /// </summary>
         public string[] Cookies(string cookieHeader)
         {

@@ -324,11 +324,10 @@ public static class Extensions
                         try
                         {
                             // The text is HTML-encoded so markup characters become entities and
-                            // InnerXml parses them as plain text. Assigning InnerXml replaces
-                            // every child dest already holds. Outside a web request
-                            // HttpContext.Current is null, so the access throws and the text is
-                            // appended as a CDATA section instead.
-                            dest.InnerXml = System.Web.HttpContext.Current.Server.HtmlEncode(o.Value);
+                            // InnerXml parses them as plain text, after the children already
+                            // copied. Outside a web request HttpContext.Current is null, so the
+                            // access throws and the text is appended as a CDATA section instead.
+                            dest.InnerXml += System.Web.HttpContext.Current.Server.HtmlEncode(o.Value);
                         }
                         catch
                         {
@@ -375,24 +374,25 @@ public static class Extensions
 
                         XmlNode c;
                         if (dest.NodeType == XmlNodeType.Document)
-                            c = ((XmlDocument)dest).CreateNode(XmlNodeType.Element, null, o.Name, null);
+                            c = dest.AppendChild(((XmlDocument)dest).CreateNode(XmlNodeType.Element, null, o.Name, null));
                         else
                             c = dest.AppendChild(dest.OwnerD().CreateElement(o.Name));
 
                         o.Merge(c);
                         break;
                     case XmlNodeType.CDATA:
-                        // A CDATA child replaces everything dest holds, including children merged
-                        // before it.
-                        dest.RemoveAll();
+                        // A CDATA child replaces every child dest holds, including children merged
+                        // before it; dest's attributes stay.
+                        while (dest.HasChildNodes)
+                            dest.RemoveChild(dest.FirstChild);
                         dest.AppendChild(dest.OwnerD().CreateCDataSection(o.Value));
                         break;
                     case XmlNodeType.Text:
                         try
                         {
-                            // Same encoding and fallback as in Copy. Inside a request the text
-                            // replaces all of dest's content; outside one it is appended as CDATA.
-                            dest.InnerXml = System.Web.HttpContext.Current.Server.HtmlEncode(o.Value);
+                            // Same encoding and fallback as in Copy. Inside a request the text is
+                            // appended after dest's content; outside one it is appended as CDATA.
+                            dest.InnerXml += System.Web.HttpContext.Current.Server.HtmlEncode(o.Value);
                         }
                         catch
                         {

@@ -102,6 +102,8 @@ namespace Melteno.Site.Tests
             Assert.Equal("Hi", xml.GetElementValue("/Note/Title"));
             var note = (Note)xml.Deserialize(typeof(Note));
             Assert.Equal(3, note.Count);
+            var named = new XmlManager("<Note xmlns='urn:notes'><Count>4</Count></Note>");
+            Assert.Equal(4, ((Note)named.Deserialize(typeof(Note), "urn:notes")).Count);
         }
 
         [Fact]
@@ -139,8 +141,36 @@ namespace Melteno.Site.Tests
             r.CreateLast(xml, "z").CreateCData(xml, "<raw>");
             Assert.Equal("<![CDATA[<raw>]]>", xml.GetElementValue("/r/z"));
 
+            var cdata = new XmlManager("<o k='v'><![CDATA[x]]></o>").GetNode("/o");
+            cdata.Merge(r);
+            Assert.Equal("v", r.GetString("k"));
+            Assert.Equal("6", r.GetString("n"));
+            var empty = new XmlDocument();
+            new XmlManager("<o k='v'><p /></o>").Xml.Merge(empty);
+            Assert.Equal("<o k=\"v\"><p /></o>", empty.OuterXml);
+
             var document = XElement.Parse("<a><b>1</b></a>").ToXmlDocument();
             Assert.Equal("1", document.ToXElement().Element("b").Value);
+        }
+
+        [Fact]
+        public void InARequestTextIsAddedAfterTheChildrenAlreadyThere()
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
+            try
+            {
+                var xml = new XmlManager("<r><o><b />a &amp; b</o><c /><m><k /></m></r>");
+                xml.Copy("/r/c", xml.GetNode("/r/o"));
+                Assert.Equal("<c><b />a &amp; b</c>", xml.GetNode("/r/c").OuterXml);
+                xml.GetNode("/r/o").Copy(xml.GetNode("/r/c"));
+                Assert.Equal("<c><b />a &amp; b</c>", xml.GetNode("/r/c").OuterXml);
+                xml.GetNode("/r/o").Merge(xml.GetNode("/r/m"));
+                Assert.Equal("<m><k /><b />a &amp; b</m>", xml.GetNode("/r/m").OuterXml);
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
 
         [Fact]
@@ -151,12 +181,16 @@ namespace Melteno.Site.Tests
                 var get = new XmlManager(new Uri(server.Url + "get"), "GET");
                 Assert.Equal("GET", get.GetAttributeValue("/answer", "method"));
                 Assert.Matches(@"^\?dc=\d{14}$", get.GetAttributeValue("/answer", "query"));
+                var query = new XmlManager(new Uri(server.Url + "get?a=1"), "GET", new Dictionary<string, string> { ["b"] = "x&y é" });
+                var sent = HttpUtility.ParseQueryString(query.GetAttributeValue("/answer", "query"));
+                Assert.Equal(new[] { "1", "x&y é" }, new[] { sent["a"], sent["b"] });
+                Assert.Matches(@"^\d{14}$", sent["dc"]);
 
-                var post = new XmlManager(new Uri(server.Url + "post"), "POST", new Dictionary<string, string> { ["a"] = "1", ["b"] = "2" });
-                Assert.Equal("a=1&b=2", post.GetNode("/answer").InnerText);
+                var post = new XmlManager(new Uri(server.Url + "post"), "POST", new Dictionary<string, string> { ["a"] = "1", ["b"] = "2&c=é" });
+                Assert.Equal("a=1&b=2%26c%3d%c3%a9", post.GetNode("/answer").InnerText);
 
-                var form = new XmlManager(server.Url + "form", new NameValueCollection { { "tags", "x,y" } });
-                Assert.StartsWith("tags=x&tags=y&__id=", form.GetNode("/answer").InnerText);
+                var form = new XmlManager(server.Url + "form", new NameValueCollection { { "tags", "x" }, { "tags", "y,z" } });
+                Assert.StartsWith("tags=x&tags=y%2cz&__id=", form.GetNode("/answer").InnerText);
 
                 var envelope = new XmlDocument();
                 envelope.LoadXml("<Envelope><Body>ping</Body></Envelope>");

@@ -57,6 +57,10 @@ namespace Melteno.Site.Tests
 
             Assert.Same(cached.Xslt, again.Xslt);
             Assert.Equal("a", again.Transform(Data(), HttpRuntime.Cache, "melteno-result-a"));
+
+            var uncached = new XslManager(Stylesheet("<xsl:template match='/'>c</xsl:template>"));
+            Assert.Equal("c", uncached.Transform(Data(), HttpRuntime.Cache, "melteno-result-c"));
+            Assert.Equal("c", HttpRuntime.Cache["melteno-result-c"]);
         }
 
         [Fact]

@@ -51,8 +51,8 @@ namespace melteno.exslt
             while (nodeset.MoveNext())
             {
                 string value = nodeset.Current.Value;
-                // Skip empty values
-                if (string.IsNullOrEmpty(value))
+                // Skip null values; the first node with an empty value is kept like any other
+                if (value == null)
                     continue;
                 if (!ns1.ContainsValue(value))
                     ns1.Add(nodeset.Current.Clone());

@@ -12,6 +12,7 @@ using System.Net;
 using System.Text;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 
 namespace melteno.Site.Managers
 {
@@ -85,9 +86,14 @@ namespace melteno.Site.Managers
                 param = new Dictionary<string, string>();
 
             // The timestamp query value makes each GET address unique, so no cache along the way
-            // can answer it. The format gives 14 digits, and hh is a 12-hour clock.
+            // can answer it. The format gives 14 digits, and hh is a 12-hour clock. A GET sends no
+            // body, so its parameters go into the query, URL-encoded, after any it already has.
             if (method.ToLower() == "get")
-                url = new Uri(url.ToString() + "?dc=" + DateTime.Now.ToString("ddMMyyyyhhmmss"));
+            {
+                url = new Uri(url.ToString() + (url.Query.Length > 0 ? "&" : "?") + "dc=" + DateTime.Now.ToString("ddMMyyyyhhmmss")
+                    + string.Concat(param.Select(p => "&" + HttpUtility.UrlEncode(p.Key) + "=" + HttpUtility.UrlEncode(p.Value))));
+                param = new Dictionary<string, string>();
+            }
 
             WebRequest wrq = WebRequest.Create(url);
             // NoCacheNoStore skips the local cache in both directions.
@@ -106,14 +112,13 @@ namespace melteno.Site.Managers
                 {
                     if (!first)
                         data.Append("&");
-                    // Keys and values are written as given, without URL encoding.
-                    data.AppendFormat("{0}={1}", key, param[key]);
+                    // Keys and values are URL-encoded as UTF-8, so the data is plain ASCII.
+                    data.AppendFormat("{0}={1}", HttpUtility.UrlEncode(key), HttpUtility.UrlEncode(param[key]));
                     first = false;
                 }
 
                 wrq.ContentType = "application/x-www-form-urlencoded";
-                // ASCIIEncoding turns characters outside ASCII into '?'. ContentLength must match
-                // this byte count exactly.
+                // The encoded data is ASCII only. ContentLength must match this byte count exactly.
                 byte[] bytes = new ASCIIEncoding().GetBytes(data.ToString());
                 wrq.ContentLength = bytes.Length;
                 using (Stream a = wrq.GetRequestStream())
@@ -202,12 +207,11 @@ namespace melteno.Site.Managers
                 bool seperate = true;
                 foreach (string key in parameters.Keys)
                 {
-                    // NameValueCollection joins repeated values with commas, and this loop sends
-                    // each one as its own pair. For example, a=1 and a=2 become "a=1&a=2". A
-                    // single value that contains a comma is split the same way.
-                    foreach (string value in parameters[key].Split(",".ToCharArray()))
+                    // Each of a key's values is sent URL-encoded as its own pair. For example, a=1
+                    // and a=2 become "a=1&a=2", and a single value "x,y" becomes "a=x%2cy".
+                    foreach (string value in parameters.GetValues(key))
                     {
-                        parms.AppendFormat("{0}{1}={2}", (seperate ? "" : "&"), key, value);
+                        parms.AppendFormat("{0}{1}={2}", (seperate ? "" : "&"), HttpUtility.UrlEncode(key), HttpUtility.UrlEncode(value));
                         seperate = false;
                     }
                 }
@@ -387,11 +391,12 @@ namespace melteno.Site.Managers
             return Delete(GetNodeList(xpath));
         }
         /// <summary>
-        /// Non-element nodes in the list are skipped but are still in the returned list.
+        /// Non-element nodes in the list are skipped but are still in the returned list. The nodes
+        /// are read into a list first, so removing one does not end the loop early.
         /// </summary>
         public XmlNodeList Delete(XmlNodeList list)
         {
-            foreach (XmlNode node in list)
+            foreach (XmlNode node in new List<XmlNode>(list.Cast<XmlNode>()))
             {
                 Delete(node);
             }
@@ -519,8 +524,8 @@ namespace melteno.Site.Managers
                         case XmlNodeType.Text:
                             try
                             {
-                                // Assigning InnerXml replaces everything already in dest.
-                                dest.InnerXml = HttpContext.Current.Server.HtmlEncode(child.Value);
+                                // The text is added after what dest already holds.
+                                dest.InnerXml += HttpContext.Current.Server.HtmlEncode(child.Value);
                             }
                             catch
                             {
@@ -762,7 +767,7 @@ namespace melteno.Site.Managers
         }
         public object Deserialize(Type type, string defaultNamespace)
         {
-            return Deserialize(defaultNamespace, new XmlSerializer(type));
+            return Deserialize(defaultNamespace, new XmlSerializer(type, defaultNamespace));
         }
         public object Deserialize(string defaultNamespace, XmlSerializer s)
         {

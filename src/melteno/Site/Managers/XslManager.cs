@@ -178,7 +178,7 @@ namespace Melteno.Site.Managers {
 					if (param != null && param.Count > 0)
 						filesToDependOn[1] += param.GetHashCode().ToString();
 					using (CacheDependency filedep = new CacheDependency(null, filesToDependOn)) {
-						cache.Add(this.CacheKey, result, filedep, Cache.NoAbsoluteExpiration, Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
+						cache.Add(cacheKey, result, filedep, Cache.NoAbsoluteExpiration, Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
 					}
 				}
 			}
@@ -293,11 +293,11 @@ namespace Melteno.Site.Managers {
 				}
 
 				public int Minargs {
-					get { return 0; }
+					get { return 1; }
 				}
 
 				public int Maxargs {
-					get { return 0; }
+					get { return 2; }
 				}
 
 				public XPathContextFunction(string functionName) {

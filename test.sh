@@ -6,7 +6,8 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all
 passed=0 failed=0
 
-dotnet test tests/Melteno.Site.Tests/Melteno.Site.Tests.csproj 2>&1 | tee .test.log
+# The tests run in a zone west of UTC, so a date read in the server's zone instead of its own shows.
+TZ=America/New_York dotnet test tests/Melteno.Site.Tests/Melteno.Site.Tests.csproj 2>&1 | tee .test.log
 summary=$(grep -E "^(Passed|Failed)! " .test.log | tail -1)
 rm -f .test.log
 passed=$(sed -nE 's/.*Passed: *([0-9]+).*/\1/p' <<<"$summary")

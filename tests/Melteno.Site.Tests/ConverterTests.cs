@@ -5,7 +5,13 @@ namespace Melteno.Site.Tests
     using System.Xml.Linq;
     using System.Xml.XPath;
     using melteno.sdk.Models;
+    using System.Threading.Tasks;
     using Melteno.Site.ConvertToXml.Converters.CollectionConfig;
+    using Melteno.Site.ConvertToXml.Converters.Fields;
+    using Melteno.Site.ConvertToXml.Converters.PageData;
+    using Melteno.Site.ConvertToXml.Converters.Pages;
+    using Melteno.Site.ConvertToXml.Converters.RecordData;
+    using Melteno.Site.ConvertToXml.Converters.Records;
     using Melteno.Site.ConvertToXml.Converters.PageConfig;
     using Melteno.Site.ConvertToXml.Converters.RecordConfig;
     using Melteno.Site.ConvertToXml.Converters.Users;
@@ -107,6 +113,31 @@ namespace Melteno.Site.Tests
             Assert.Equal(new[] { "", "", "true", "false", "1.5" }, plain.Attributes().Select(x => x.Value));
             Assert.Equal("", Field(new FieldConfigDto { Type = "textField" }).Attribute("boost").Value);
             Assert.False(plain.HasElements);
+        }
+
+        [Fact]
+        public void PagesConvertedAtTheSameTimeKeepTheirOwnAttributes()
+        {
+            var wrong = 0;
+            Parallel.For(0, 2000, i =>
+            {
+                var page = new PageToXmlConverterImp(new PageDataToXmlConverterImp(new FieldToXmlConverterImp())).Convert(new PageDto { Id = i, Name = "p" + i }).Root;
+                if (page.Attributes().Count() != 4 || page.Attribute("name").Value != "p" + i || page.Attribute("id").Value != i.ToString())
+                    System.Threading.Interlocked.Increment(ref wrong);
+            });
+
+            Assert.Equal(0, wrong);
+        }
+
+        [Fact]
+        public void RecordDataWithoutATabInTheTemplateIsLeftOut()
+        {
+            var template = new RecordTemplateDto { Tabs = new[] { Tab("item") } };
+            var record = new RecordDto { Id = 1, RecordData = new[] { new RecordDataDto { Name = "ITEM" }, new RecordDataDto { Name = "Removed tab" } } };
+
+            var wxr = new RecordToXmlConverterImp(new RecordDataToXmlConverterImp(new FieldToXmlConverterImp())).Convert(record, template);
+
+            Assert.Equal(new[] { "item" }, wxr.Elements().Select(x => x.Name.LocalName));
         }
 
         [Fact]

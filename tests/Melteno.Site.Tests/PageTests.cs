@@ -28,6 +28,15 @@ namespace Melteno.Site.Tests
         }
 
         [Fact]
+        public void AQueryValueWithAnAmpersandStaysOneValueWhenRewritten()
+        {
+            var response = SiteHost.Instance.Get("about.aspx", "q=a%26id%3Dpages/team");
+
+            Assert.Equal(200, response.Status);
+            Assert.Contains("<h1>About</h1>", response.Body);
+        }
+
+        [Fact]
         public void WithoutAnIdTheTreesFirstPageIsServed()
         {
             var response = SiteHost.Instance.Get("Default.aspx");
@@ -96,6 +105,11 @@ namespace Melteno.Site.Tests
             var date = converter.Convert(new DateFieldDto { Type = "dateField", Id = "d", Value = "2001-04-09T00:00:00.0000000" });
             Assert.Equal("2001-4-9", date.XPathSelectElement("item/string").Value);
             Assert.Equal("9", date.XPathSelectElement("item/day").Value);
+            // test.sh runs the tests in a zone west of UTC, where a UTC midnight is the day before.
+            var utc = converter.Convert(new DateFieldDto { Type = "dateField", Id = "d", Value = "2026-12-13T00:00:00.0000000Z" });
+            Assert.Equal("2026-12-13", utc.XPathSelectElement("item/string").Value);
+            var other = new Melteno.Site.XmlConverters.ConvertToXml.Converters.Fields.FieldToXmlConverterImp().Convert(new DateFieldDto { Type = "dateField", Id = "d", Value = "2026-12-13T00:00:00.0000000Z" });
+            Assert.Equal("2026-12-13", other.XPathSelectElement("item/string").Value);
 
             var html = converter.Convert(new HtmlEditorFieldDto { Type = "htmlEditor", Id = "h", Value = "<p>x</p>" });
             Assert.IsType<XCData>(html.FirstNode);

@@ -25,6 +25,13 @@ namespace Melteno.Site.Tests
         }
 
         [Fact]
+        public void ATagThePatternCannotParseIsRemovedAndADigitStartsNoTag()
+        {
+            Assert.Equal("<p>Hi there</p>", StringHelper.RemoveMarkup("<p>Hi <font data.size=2 face=\"x\">there</font></p>", null, null, true, false));
+            Assert.Equal("1 <2 and 3> 2", StringHelper.RemoveMarkup("1 <2 and 3> 2", null, null, true, false));
+        }
+
+        [Fact]
         public void ParagraphsCanBecomeLineBreaks()
         {
             Assert.Equal("one<br />two<br />", StringHelper.RemoveMarkup("<p>one</p><p>two</p>", null, null, true, true));

@@ -46,6 +46,7 @@ namespace Melteno.Site.Tests
         {
             Assert.Equal("?id=pages/news&cId=item", UrlHelper.GetUrl("pages/news/item.wxc"));
             Assert.Equal("?id=pages/news&cId=item&rId=5", UrlHelper.GetUrl("pages/news/item.wxc/5"));
+            Assert.Equal("?id=&cId=item&rId=5", UrlHelper.GetUrl("item.wxc/5"));
             Assert.Equal("~/cms/data/media/a.jpg", UrlHelper.GetUrl("ignored", "media/a.jpg"));
             Assert.Equal("plain", UrlHelper.GetUrl("plain"));
         }

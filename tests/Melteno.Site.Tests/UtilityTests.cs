@@ -18,6 +18,7 @@ namespace Melteno.Site.Tests
             Assert.Equal(8, DateTimeManager.DateDiff(DateTimeManager.Interval.Week, start, end));
             Assert.Equal(2, DateTimeManager.DateDiff(DateTimeManager.Interval.Month, start, end));
             Assert.Equal(-60, DateTimeManager.DateDiff(DateTimeManager.Interval.Day, end, start));
+            Assert.Equal(2500, DateTimeManager.DateDiff(DateTimeManager.Interval.Miliseconds, start, start.AddMilliseconds(2500)));
             Assert.Equal(new DateTime(2026, 7, 1), DateTimeManager.DateAdd(start, DateTimeManager.Interval.Quarter, 2));
             Assert.Equal(new DateTime(2025, 12, 18), DateTimeManager.DateAdd(start, DateTimeManager.Interval.Week, -2));
             Assert.Equal(new DateTime(1, 1, 1), DateTimeManager.DateAdd(start, DateTimeManager.Interval.Miliseconds, 5));

@@ -38,6 +38,10 @@ namespace Melteno.Site
             {
                 rotate += 2 * Math.PI;
             }
+            while (rotate >= 2 * Math.PI)
+            {
+                rotate -= 2 * Math.PI;
+            }
 
             Double bottomX;
             Double rightY;
@@ -202,8 +206,11 @@ namespace Melteno.Site
                 else { textLines.Add(text); }
             }
 
-            image = new Bitmap(image, new Size(width, height));
+            Bitmap measured = image;
+            image = new Bitmap(measured, new Size(width, height));
+            measured.Dispose();
             using (Graphics graphics = Graphics.FromImage(image))
+            using (SolidBrush brush = new SolidBrush(color))
             {
                 graphics.Clear(bgColor);
                 graphics.SmoothingMode = SmoothingMode.AntiAlias;
@@ -213,7 +220,7 @@ namespace Melteno.Site
                 {
                     if (spacing == 0)
                     {
-                        graphics.DrawString(line, f, new SolidBrush(color), point, stringFormat);
+                        graphics.DrawString(line, f, brush, point, stringFormat);
                     }
                     else
                     {
@@ -225,7 +232,7 @@ namespace Melteno.Site
                             }
                             else
                             {
-                                graphics.DrawString(chr.ToString(), f, new SolidBrush(color), point, stringFormat);
+                                graphics.DrawString(chr.ToString(), f, brush, point, stringFormat);
                                 var x = point.X;
                                 var s = graphics.MeasureString(chr.ToString(), f, point, stringFormat);
                                 point = new PointF(x + s.Width + spacing, point.Y);
@@ -238,10 +245,14 @@ namespace Melteno.Site
                 }
                 graphics.Flush();
             }
+            f.Dispose();
+            stringFormat.Dispose();
 
             if (rotate != 0)
             {
-                return Rotate(image, rotate);
+                Bitmap rotated = Rotate(image, rotate);
+                image.Dispose();
+                return rotated;
             }
 
             return image;

@@ -106,8 +106,8 @@ namespace Melteno.Site
 
             foreach (string key in HttpContext.Current.Request.Form.Keys)
             {
-                // A null key means a value with no name; it has no element name to use.
-                if (key == null)
+                // A null or empty key means a value with no name; it has no element name to use.
+                if (string.IsNullOrEmpty(key))
                     continue;
                 // Lowercased and encoded so any key forms a valid element name, e.g. "first name"
                 // becomes "first_x0020_name". Keys that differ only in case give repeated
@@ -130,7 +130,7 @@ namespace Melteno.Site
 
             foreach (string key in HttpContext.Current.Request.QueryString.Keys)
             {
-                if (key == null)
+                if (string.IsNullOrEmpty(key))
                     continue;
                 var name = XmlConvert.EncodeLocalName(key.ToLower());
                 strXml += $"<{name}>{SecurityElement.Escape(HttpContext.Current.Request.QueryString[key])}</{name}>";

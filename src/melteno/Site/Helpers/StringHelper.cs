@@ -341,8 +341,12 @@ namespace Melteno.Site.Helpers
             text = new StringBuilder(Regex.Replace(text.ToString(), commentRegex, "", options));
 
             // Remove all non legal tags and empty tags from the text
-            string tagRegex = "<(?<close>/?)(?<tagName>(?<namespace>\\w+[:])?\\w+)((?<attribute>\\s+(\\w|-)+(\\s*=\\s*(\".*?\"|'.*?'|[^'\">\\s]+))?)+\\s*|\\s*)(?<selfclose>/?)>";
+            // A tag name starts with a letter, so text such as <2 and 3> is no tag.
+            string tagRegex = "<(?<close>/?)(?<tagName>(?<namespace>\\w+[:])?[^\\W\\d]\\w*)((?<attribute>\\s+(\\w|-)+(\\s*=\\s*(\".*?\"|'.*?'|[^'\">\\s]+))?)+\\s*|\\s*)(?<selfclose>/?)>";
             Regex tagEx = new Regex(tagRegex, options);
+            // A tag that the pattern cannot parse whole, such as <font data.size=2>, is removed with
+            // its attributes, so nothing passes the allow list unchecked.
+            text = new StringBuilder(Regex.Replace(text.ToString(), "</?[a-z](\"[^\"]*\"|'[^']*'|[^'\">])*>", m => tagEx.Match(m.Value).Length == m.Length ? m.Value : "", options));
             Stack<string> emptyTags = new Stack<string>();
             Match tagMatch = tagEx.Match(text.ToString(), 0);
             while (tagMatch.Success)
@@ -472,8 +476,10 @@ namespace Melteno.Site.Helpers
             //   |
             // <(?<closing>/)?\s*(?<tagName[a-z0-9]+)(\s+({attributePattern}))*/?>
 
-            Regex tagRegex = new Regex(String.Format(@"<(?<closing>/)?\s*(?<tagName>(?<tagNamespace>\w+):[-0-9a-z]+|\w+)(\s+({0}))*\s*(?<selfclosing>/)?(?<end>>)", attributePattern), options);
-            Regex regex = new Regex(@"<[^>]+>", options);
+            // A tag name starts with a letter, so text such as <2 and 3> stays text.
+            Regex tagRegex = new Regex(String.Format(@"<(?<closing>/)?\s*(?<tagName>(?<tagNamespace>\w+):[-0-9a-z]+|[^\W\d]\w*)(\s+({0}))*\s*(?<selfclosing>/)?(?<end>>)", attributePattern), options);
+            // A candidate holds no other <, so a literal < before a tag stays text.
+            Regex regex = new Regex(@"<(""[^""]*""|'[^']*'|[^<>""'])+>", options);
             Stack<string> tags = new Stack<string>();
             int position = 0;
             StringBuilder sb = new StringBuilder(htmlText.Length);

@@ -415,6 +415,9 @@ namespace Melteno.Site.Helpers
                         else
                             sb.AppendFormat("/{0}", item);
                     }
+                    // b.wxc/c has no folder left, which gives ?id=&cId=b&rId=c.
+                    if (sb == null)
+                        sb = new StringBuilder("?id=");
                     sb.AppendFormat("&cId={0}", fileName2);
                     sb.AppendFormat("&rId={0}", fileName);
 

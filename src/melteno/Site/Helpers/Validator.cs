@@ -224,7 +224,7 @@ namespace Melteno.Site.Helpers
                                         // point, including the valid and bot attributes. Sending
                                         // stays inside the using because the stream must be open
                                         // until Send.
-                                        using (MemoryStream stream = new MemoryStream(new ASCIIEncoding().GetBytes(Xml.Xml.OuterXml)))
+                                        using (MemoryStream stream = new MemoryStream(new UTF8Encoding().GetBytes(Xml.Xml.OuterXml)))
                                         {
                                             m.Attachments.Add(new Attachment(stream, "formulier.xml"));
 
@@ -248,8 +248,10 @@ namespace Melteno.Site.Helpers
                                                     server = "localhost";
                                                 }
 
-                                                SmtpClient smtp = new SmtpClient(server);
-                                                smtp.Send(m);
+                                                using (SmtpClient smtp = new SmtpClient(server))
+                                                {
+                                                    smtp.Send(m);
+                                                }
 
                                                 Xml.GetNode("/validator").AddAttribute("send", "true");
                                             }
@@ -485,10 +487,10 @@ namespace Melteno.Site.Helpers
                                 {
                                     decimal d;
 
-                                    // Dots become commas before parsing in the current culture.
-                                    // Under a comma-decimal culture, "12.50" reads as 12.50 and is
-                                    // stored as "12,50".
-                                    if (!decimal.TryParse(value.Replace(".", ","), out d))
+                                    // Dots become commas before parsing with the comma culture
+                                    // nl-NL, so "12.50" reads as 12.50 on any server; it is
+                                    // stored in the current culture, "12,50" under nl-NL.
+                                    if (!decimal.TryParse(value.Replace(".", ","), System.Globalization.NumberStyles.Number, new System.Globalization.CultureInfo("nl-NL"), out d))
                                     {
                                         v.AddAttribute("valid", "false");
                                         valid = false;
@@ -537,7 +539,7 @@ namespace Melteno.Site.Helpers
             }
             else
             {
-                Regex e = new Regex(@"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)$");
+                Regex e = new Regex(@"^([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,}|[0-9]{1,3})(\]?)$");
                 return e.IsMatch(mail);
             }
         }

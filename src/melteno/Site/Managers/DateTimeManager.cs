@@ -31,7 +31,7 @@ namespace Melteno.Site.Managers
             switch (interval)
             {
                 case Interval.Miliseconds:
-                    differenceValue = ts.Milliseconds;
+                    differenceValue = ts.TotalMilliseconds;
                     break;
                 case Interval.Day:
                     differenceValue = (double)ts.Days;

@@ -56,9 +56,9 @@ namespace melteno.site.UI
                 foreach (string key in context.Request.QueryString.Keys)
                 {
                     // Query values equal to "default" in any case are left out. The others are
-                    // passed on without encoding.
+                    // passed on URL-encoded, so a value such as a&id=x stays one value.
                     if (context.Request.QueryString[key].ToLower() != "default")
-                        query.AppendFormat("&{0}={1}", key, context.Request.QueryString[key]);
+                        query.AppendFormat("&{0}={1}", HttpUtility.UrlEncode(key), HttpUtility.UrlEncode(context.Request.QueryString[key]));
                 }
 
                 // Passing true also rebases the client path for relative links.

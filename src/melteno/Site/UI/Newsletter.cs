@@ -46,7 +46,7 @@ namespace melteno.site.UI
                         if (node != null && !String.IsNullOrEmpty(node.InnerText))
                         {
                             String value = node.InnerText;
-                            node.ParentNode.ParentNode.AddAttribute("templatePath", value.Substring(0, value.LastIndexOf("/")));
+                            node.ParentNode.ParentNode.AddAttribute("templatePath", value.Substring(0, Math.Max(0, value.LastIndexOf("/"))));
                         }
 
                         XmlNode recipientNode = this.xml.CreateFirst("/data", "recipient");

@@ -188,8 +188,9 @@ namespace Melteno.Site.ConvertToXml.Converters.Fields {
         }
 
         private static DateTime GetExactDate(DateFieldDto field) {
-            // Only round-trip "o" strings parse. Any other layout throws FormatException.
-            return DateTime.ParseExact(field.Value, "o", CultureInfo.InvariantCulture);
+            // Only round-trip "o" strings parse. Any other layout throws FormatException. The
+            // value keeps its own kind, so a UTC date is not moved into the server's zone.
+            return DateTime.ParseExact(field.Value, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
         }
     }
 }

@@ -11,8 +11,10 @@ namespace Melteno.Site.ConvertToXml.Converters.Pages
         private readonly PageDataToXmlConverter _pageDataToXmlConverter;
         /// <summary>
         /// Rebuilt at the start of every Convert; SetAttributes fills it and CreateWxpElement reads
-        /// it, so these steps must run in that order within one call.
+        /// it, so these steps must run in that order within one call. Each thread has its own
+        /// list, so pages converted at the same time do not share it.
         /// </summary>
+        [ThreadStatic]
         private static List<XAttribute> _pageAttributes;
 
         public PageToXmlConverterImp(PageDataToXmlConverter pageDataToXmlConverter)

@@ -26,7 +26,10 @@ namespace Melteno.Site.ConvertToXml.Converters.RecordData
             // SingleOrDefault throws if two tabs share this name.
             var tabConfig = template.Tabs.SingleOrDefault(x => x.Name == recordData.Name);
 
-            // The matched tab's Id becomes the element name, so it must be a valid XML name.
+            // Record data that matches no tab is left out. The matched tab's Id becomes the element
+            // name, so it must be a valid XML name.
+            if (tabConfig == null)
+                return null;
             _xElement = new XElement(tabConfig?.Id ?? string.Empty);
 
             GetFieldElements(recordData.Fields ?? new FieldDto[0]);

@@ -200,8 +200,9 @@ namespace Melteno.Site.XmlConverters.ConvertToXml.Converters.Fields
 
         private static DateTime GetExactDate(DateFieldDto field)
         {
-            // Only the round-trip ("o") format parses; any other text throws FormatException.
-            var date = DateTime.ParseExact(field.Value, "o", CultureInfo.InvariantCulture);
+            // Only the round-trip ("o") format parses; any other text throws FormatException. The
+            // value keeps its own kind, so a UTC date is not moved into the server's zone.
+            var date = DateTime.ParseExact(field.Value, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             return date;
         }
     }

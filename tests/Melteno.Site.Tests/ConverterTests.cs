@@ -2,18 +2,19 @@ namespace Melteno.Site.Tests
 {
     using System;
     using System.Linq;
+    using System.Threading;
+    using System.Threading.Tasks;
     using System.Xml.Linq;
     using System.Xml.XPath;
     using melteno.sdk.Models;
-    using System.Threading.Tasks;
     using Melteno.Site.ConvertToXml.Converters.CollectionConfig;
     using Melteno.Site.ConvertToXml.Converters.Fields;
+    using Melteno.Site.ConvertToXml.Converters.PageConfig;
     using Melteno.Site.ConvertToXml.Converters.PageData;
     using Melteno.Site.ConvertToXml.Converters.Pages;
+    using Melteno.Site.ConvertToXml.Converters.RecordConfig;
     using Melteno.Site.ConvertToXml.Converters.RecordData;
     using Melteno.Site.ConvertToXml.Converters.Records;
-    using Melteno.Site.ConvertToXml.Converters.PageConfig;
-    using Melteno.Site.ConvertToXml.Converters.RecordConfig;
     using Melteno.Site.ConvertToXml.Converters.Users;
     using Melteno.Site.ConvertToXml.Converters.Websites;
     using Melteno.Site.XmlConverters.ConvertToXml.Converters.TabConfig;
@@ -123,7 +124,7 @@ namespace Melteno.Site.Tests
             {
                 var page = new PageToXmlConverterImp(new PageDataToXmlConverterImp(new FieldToXmlConverterImp())).Convert(new PageDto { Id = i, Name = "p" + i }).Root;
                 if (page.Attributes().Count() != 4 || page.Attribute("name").Value != "p" + i || page.Attribute("id").Value != i.ToString())
-                    System.Threading.Interlocked.Increment(ref wrong);
+                    Interlocked.Increment(ref wrong);
             });
 
             Assert.Equal(0, wrong);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using System.Net.Mail;
 using System.Text;
@@ -490,7 +491,7 @@ namespace Melteno.Site.Helpers
                                     // Dots become commas before parsing with the comma culture
                                     // nl-NL, so "12.50" reads as 12.50 on any server; it is
                                     // stored in the current culture, "12,50" under nl-NL.
-                                    if (!decimal.TryParse(value.Replace(".", ","), System.Globalization.NumberStyles.Number, new System.Globalization.CultureInfo("nl-NL"), out d))
+                                    if (!decimal.TryParse(value.Replace(".", ","), NumberStyles.Number, new CultureInfo("nl-NL"), out d))
                                     {
                                         v.AddAttribute("valid", "false");
                                         valid = false;

@@ -30,7 +30,7 @@ namespace Melteno.Site.ConvertToXml.Converters.RecordData
             // name, so it must be a valid XML name.
             if (tabConfig == null)
                 return null;
-            _xElement = new XElement(tabConfig?.Id ?? string.Empty);
+            _xElement = new XElement(tabConfig.Id);
 
             GetFieldElements(recordData.Fields ?? new FieldDto[0]);
 

@@ -6,7 +6,7 @@ namespace Melteno.Site
     using System.Drawing.Drawing2D;
     using System.IO;
     using System.Security.Cryptography;
-    using System.Text .RegularExpressions;
+    using System.Text.RegularExpressions;
     using System.Web;
     using System.Web.UI;
 
@@ -164,7 +164,7 @@ namespace Melteno.Site
                                 foreach (var c in line)
                                 {
                                     m = graphics.MeasureString(c.ToString(), f, new PointF(0, 0), stringFormat);
-                                    Single cw = (m.Width);
+                                    Single cw = m.Width;
                                     if (nbw + cw + (cw > 0 ? spacing : 0) > maxWidth)
                                     {
                                         textLines.Add(nb);

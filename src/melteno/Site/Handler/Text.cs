@@ -31,7 +31,6 @@ namespace melteno.site.Handler
             NameValueCollection collection = context.Request.QueryString;
             String text = collection["t"];
             String file = collection["x"];
-            String vf = collection["v"];
 
             if (!String.IsNullOrEmpty(file) && IsInApplication(context, file))
             {

@@ -545,7 +545,7 @@ namespace Melteno.Site.Helpers
                             if (removeEnding)
                             {
                                 if (!selfClosingTags.Contains(tagName))
-                                    sb.AppendFormat("<{0}></{0}>", tagName).ToString();
+                                    sb.AppendFormat("<{0}></{0}>", tagName);
                             }
                             else
                                 sb.AppendFormat("</{0}>", tagName);

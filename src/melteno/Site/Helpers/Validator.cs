@@ -114,7 +114,7 @@ namespace Melteno.Site.Helpers
 
                 // The field id must match the posted key. A key that was not posted gives a null
                 // value.
-                foreach (XmlNode f in Xml.GetNodeList(string.Format("/validator/field")))
+                foreach (XmlNode f in Xml.GetNodeList("/validator/field"))
                 {
                     string id = f.GetString("id");
                     string value = Post[id];

@@ -34,13 +34,13 @@ namespace Melteno.Site.Managers
                     differenceValue = ts.TotalMilliseconds;
                     break;
                 case Interval.Day:
-                    differenceValue = (double)ts.Days;
+                    differenceValue = ts.Days;
                     break;
                 case Interval.Hour:
-                    differenceValue = (double)ts.TotalHours;
+                    differenceValue = ts.TotalHours;
                     break;
                 case Interval.Minute:
-                    differenceValue = (double)ts.TotalMinutes;
+                    differenceValue = ts.TotalMinutes;
                     break;
                 case Interval.Month:
                     differenceValue = ts.Days / 30;
@@ -49,7 +49,7 @@ namespace Melteno.Site.Managers
                     differenceValue = (ts.Days / 30) / 3;
                     break;
                 case Interval.Second:
-                    differenceValue = (double)ts.TotalSeconds;
+                    differenceValue = ts.TotalSeconds;
                     break;
                 case Interval.Week:
                     differenceValue = ts.Days / 7;

@@ -179,10 +179,8 @@ namespace melteno.Site.Managers
                     Xml.LoadXml(streamRead.ReadToEnd());
                 }
             }
-            catch (Exception e)
+            catch
             {
-                string message = e.Message;
-                message = null;
                 Xml = null;
             }
         }
@@ -232,10 +230,8 @@ namespace melteno.Site.Managers
                     Xml.LoadXml(miStreamRead.ReadToEnd());
                 }
             }
-            catch (Exception e)
+            catch
             {
-                string message = e.Message;
-                message = null;
                 Xml = null;
             }
         }

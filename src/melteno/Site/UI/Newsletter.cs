@@ -49,13 +49,13 @@ namespace melteno.site.UI
                             node.ParentNode.ParentNode.AddAttribute("templatePath", value.Substring(0, Math.Max(0, value.LastIndexOf("/"))));
                         }
 
-                        XmlNode recipientNode = this.xml.CreateFirst("/data", "recipient");
-                        recipientNode = this.xml.CreateLast("/data/recipient", "email");
-                        recipientNode = this.xml.CreateLast("/data/recipient", "name");
+                        this.xml.CreateFirst("/data", "recipient");
+                        this.xml.CreateLast("/data/recipient", "email");
+                        this.xml.CreateLast("/data/recipient", "name");
 
-                        XmlNode appNode = this.xml.CreateLast("/data/app", "read");
-                        appNode = this.xml.CreateLast("/data/app", "optin");
-                        appNode = this.xml.CreateLast("/data/app", "optout");
+                        this.xml.CreateLast("/data/app", "read");
+                        this.xml.CreateLast("/data/app", "optin");
+                        this.xml.CreateLast("/data/app", "optout");
                     }
                 }
 

@@ -45,7 +45,7 @@ namespace Melteno.Site.ConvertToXml.Converters.Records
         /// </summary>
         private static string GetDateValue(DateTime? date)
         {
-            string format = string.Format(@"yyyyMMddHHmmss");
+            string format = "yyyyMMddHHmmss";
             return date?.ToString(format) ?? DateTime.MinValue.ToString(format);
         }
 

@@ -340,8 +340,8 @@ namespace Melteno.Site
                 this.Spacing = 0;
                 this.Transform = TextTransform.None;
 
-                XmlManager XmlManager = new XmlManager(new FileInfo(file));
-                foreach (XmlNode xml in XmlManager.GetNodeList(@"/font/child::*"))
+                XmlManager fontXml = new XmlManager(new FileInfo(file));
+                foreach (XmlNode xml in fontXml.GetNodeList(@"/font/child::*"))
                 {
                     switch (xml.Name)
                     {

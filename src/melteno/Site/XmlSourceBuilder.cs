@@ -47,11 +47,11 @@ namespace Melteno.Site
 
         private static void AddCurrentPage(IW4uapi client, int pageId, XmlManager xml)
         {
-            var c = client.WebsitePage.GetPage(WebsiteId.Get(), pageId);
+            var page = client.WebsitePage.GetPage(WebsiteId.Get(), pageId);
 
             var pageToXmlConverter = new PageToXmlConverterImp(new PageDataToXmlConverterImp(new FieldToXmlConverterImp()));
 
-            var xCurrentPage = pageToXmlConverter.Convert(c);
+            var xCurrentPage = pageToXmlConverter.Convert(page);
 
             xml.Merge(xCurrentPage.ToString(), "/data/currentPage");
         }

@@ -34,9 +34,9 @@ namespace melteno.site.Handler
 
             if (!String.IsNullOrEmpty(file) && IsInApplication(context, file))
             {
-                Helper.FontXml fn = new Helper.FontXml(file, context.Request.QueryString);
+                Helper.FontXml fontXml = new Helper.FontXml(file, context.Request.QueryString);
 
-                using (System.Drawing.Bitmap bmp = Helper.CreateText(text, fn.Transform, fn.Font, fn.Size, fn.Style, fn.Color, fn.BgColor, fn.Rotate, fn.Spacing, fn.MaxWidth))
+                using (System.Drawing.Bitmap bmp = Helper.CreateText(text, fontXml.Transform, fontXml.Font, fontXml.Size, fontXml.Style, fontXml.Color, fontXml.BgColor, fontXml.Rotate, fontXml.Spacing, fontXml.MaxWidth))
                 {
                     using (MemoryStream image = new MemoryStream())
                     {

@@ -51,10 +51,10 @@ namespace Melteno.Site.Helpers
                 // Retries from the cms/data/ segment under the application root, so a link ending
                 // in /cms/data/media/a.css maps as ~/cms/data/media/a.css. The search ignores
                 // case, but the original casing is kept.
-                var path = file.ToLower().IndexOf("cms/data/");
-                if (path > -1)
+                var dataIndex = file.ToLower().IndexOf("cms/data/");
+                if (dataIndex > -1)
                 {
-                    fileInfo = new FileInfo(HttpContext.Current.Server.MapPath("~/" + file.Substring(path)));
+                    fileInfo = new FileInfo(HttpContext.Current.Server.MapPath("~/" + file.Substring(dataIndex)));
                 }
             }
             
@@ -68,14 +68,14 @@ namespace Melteno.Site.Helpers
                     // With leading set, the path is cut back to its src/ segment, or else its cms/
                     // segment, before leading is put in front. With leading L, ~/src/css/site.css
                     // gives Lsrc/css/site.css.
-                    var srcCsspos = file.ToLower().IndexOf("src/");                    
-                    if (srcCsspos == -1)
+                    var segmentIndex = file.ToLower().IndexOf("src/");                    
+                    if (segmentIndex == -1)
                     {
-                        srcCsspos = file.ToLower().IndexOf("cms/");
+                        segmentIndex = file.ToLower().IndexOf("cms/");
                     }
-                    if (srcCsspos > -1)
+                    if (segmentIndex > -1)
                     {
-                        file = leading + file.Substring(srcCsspos);
+                        file = leading + file.Substring(segmentIndex);
                     }
                     else
                     {
@@ -108,9 +108,9 @@ namespace Melteno.Site.Helpers
         {
             filePath = filePath.Replace("/cms/Data/Media/", "");
 
-            string dfGateway = ConfigurationManager.AppSettings["melteno.apiUrl"];
-            string dfSite = ConfigurationManager.AppSettings["melteno.siteId"];
-            return dfGateway.TrimEnd(new char[] { '/' }) + "/api/v1/" + dfSite + "/files/" + filePath.TrimStart(new char[] { '/' });
+            string apiUrl = ConfigurationManager.AppSettings["melteno.apiUrl"];
+            string siteId = ConfigurationManager.AppSettings["melteno.siteId"];
+            return apiUrl.TrimEnd(new char[] { '/' }) + "/api/v1/" + siteId + "/files/" + filePath.TrimStart(new char[] { '/' });
         }
 
         /// <summary>
@@ -121,9 +121,9 @@ namespace Melteno.Site.Helpers
         {
             fileKey = fileKey.Replace("/cms/Data/Media/", "");
 
-            string dfGateway = ConfigurationManager.AppSettings["melteno.apiUrl"];
-            string dfSite = ConfigurationManager.AppSettings["melteno.siteId"];
-            return dfGateway.TrimEnd(new char[] { '/' }) + "/api/v1/downloads/" + dfSite + "/files/" + fileKey.TrimStart(new char[] { '/' });
+            string apiUrl = ConfigurationManager.AppSettings["melteno.apiUrl"];
+            string siteId = ConfigurationManager.AppSettings["melteno.siteId"];
+            return apiUrl.TrimEnd(new char[] { '/' }) + "/api/v1/downloads/" + siteId + "/files/" + fileKey.TrimStart(new char[] { '/' });
         }
         
         /// <summary>

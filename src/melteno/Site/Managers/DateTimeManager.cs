@@ -106,32 +106,32 @@ namespace Melteno.Site.Managers
         /// </summary>
         public static int GetWeek(DateTime date)
         {
-            bool iCheck = false;
+            bool hasWeek53 = false;
             int dayOfYear = date.DayOfYear;
             int iStartDayOfWeek = (int)new DateTime(date.Year, 1, 1).DayOfWeek;
             int iEndDayOfWeek = (int)new DateTime(date.Year, 12, 31).DayOfWeek;
-            if (iStartDayOfWeek == 0)
+            if (iStartDayOfWeek == (int)DayOfWeek.Sunday)
             {
                 iStartDayOfWeek = 7;
             }
-            if (iEndDayOfWeek == 0)
+            if (iEndDayOfWeek == (int)DayOfWeek.Sunday)
             {
                 iEndDayOfWeek = 7;
             }
             // Days from 1 January through the first Sunday, with Sunday mapped to 7.
-            int Day = 8 - iStartDayOfWeek;
+            int daysInFirstWeek = 8 - iStartDayOfWeek;
             // A year that starts or ends on a Thursday is the only kind that keeps a week 53.
-            if (iStartDayOfWeek == 4 || iEndDayOfWeek == 4)
+            if (iStartDayOfWeek == (int)DayOfWeek.Thursday || iEndDayOfWeek == (int)DayOfWeek.Thursday)
             {
-                iCheck = true;
+                hasWeek53 = true;
             }
-            int resultWeek = (int)Math.Ceiling((dayOfYear - Day) / 7.0);
-            if (Day >= 4)
+            int resultWeek = (int)Math.Ceiling((dayOfYear - daysInFirstWeek) / 7.0);
+            if (daysInFirstWeek >= 4)
             {
                 resultWeek = resultWeek + 1;
             }
 
-            if (resultWeek > 52 && !iCheck)
+            if (resultWeek > 52 && !hasWeek53)
             {
                 resultWeek = 1;
             }

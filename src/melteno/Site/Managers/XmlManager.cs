@@ -25,7 +25,7 @@ namespace melteno.Site.Managers
         public string CacheKey { get; private set; }
         public FileInfo Path { get; private set; }
         public XmlDocument Xml { get; set; }
-        private Cache CacheO;
+        private Cache cache;
 
         private XPathNavigator navigator;
         public XPathNavigator Navigator
@@ -225,9 +225,9 @@ namespace melteno.Site.Managers
 
             try
             {
-                using (StreamReader miStreamRead = new StreamReader(WebReq.GetResponse().GetResponseStream()))
+                using (StreamReader streamRead = new StreamReader(WebReq.GetResponse().GetResponseStream()))
                 {
-                    Xml.LoadXml(miStreamRead.ReadToEnd());
+                    Xml.LoadXml(streamRead.ReadToEnd());
                 }
             }
             catch
@@ -249,14 +249,14 @@ namespace melteno.Site.Managers
             // If the file does not exist, Xml, Path and CacheKey all stay null.
             if (path.Exists)
             {
-                CacheO = cache;
+                this.cache = cache;
                 Path = path;
                 // The key is upper-cased so that paths differing only in case share one cache
                 // entry.
                 CacheKey = path.FullName.ToUpper();
 
-                if (CacheO != null && CacheO[CacheKey] != null)
-                    Xml = (XmlDocument)CacheO[CacheKey];
+                if (cache != null && cache[CacheKey] != null)
+                    Xml = (XmlDocument)cache[CacheKey];
 
                 if (Xml == null)
                 {
@@ -265,13 +265,13 @@ namespace melteno.Site.Managers
                     Xml.Load(Path.FullName);
 
                     // add to cache
-                    if (CacheO != null)
+                    if (cache != null)
                     {
                         // The dependency evicts the entry when the file changes, so the next load
                         // reads the new content.
                         using (CacheDependency dependency = new CacheDependency(Path.FullName))
                         {
-                            CacheO.Add(CacheKey, Xml, dependency, Cache.NoAbsoluteExpiration,
+                            cache.Add(CacheKey, Xml, dependency, Cache.NoAbsoluteExpiration,
                                 Cache.NoSlidingExpiration, CacheItemPriority.Normal, null);
                         }
                     }

@@ -46,14 +46,14 @@ namespace Melteno.Site.ConvertToXml.Converters.Fields {
             if (field.Type == "timeField")
                 return ConvertTimeField((TimeFieldDto) field);
             if (field.Type == "albumField")
-                return ConvertAlbumFieldField((AlbumFieldDto) field);
+                return ConvertAlbumField((AlbumFieldDto) field);
             
             // Any type not matched above ends up here, so the field must be a TextFieldDto or the
             // cast throws.
             return ConvertTextField((TextFieldDto) field);
         }
 
-        private static XElement ConvertAlbumFieldField(AlbumFieldDto field) {
+        private static XElement ConvertAlbumField(AlbumFieldDto field) {
             // Decoding before encoding keeps already-encoded text from being encoded twice:
             // "&amp;" and "&" both end up as "&amp;". A null value gives an empty element. XML
             // serialization escapes the stored text once more.

@@ -48,7 +48,7 @@ namespace Melteno.Site.ConvertToXml.Converters.Pages
 
             XElement wxp = CreateWxpElement();
 
-            AddPageDateToXml(page, wxp);
+            AddPageDataToXml(page, wxp);
 
             return wxp;
         }
@@ -98,7 +98,7 @@ namespace Melteno.Site.ConvertToXml.Converters.Pages
         }
 
         /// <summary>
-        /// Method to generate xlm element and set its attributes
+        /// Method to generate xml element and set its attributes
         /// </summary>
         /// <returns>XElement with attributes based on _pageAttributes</returns>
         private static XElement CreateWxpElement()
@@ -106,7 +106,7 @@ namespace Melteno.Site.ConvertToXml.Converters.Pages
             return new XElement("wxp", _pageAttributes);
         }
 
-        private void AddPageDateToXml(PageDto page, XElement wxp)
+        private void AddPageDataToXml(PageDto page, XElement wxp)
         {
             // A null PageData leaves the <wxp> with attributes only.
             if (page.PageData == null) return;

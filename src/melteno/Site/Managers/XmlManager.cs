@@ -121,9 +121,9 @@ namespace melteno.Site.Managers
                 // The encoded data is ASCII only. ContentLength must match this byte count exactly.
                 byte[] bytes = new ASCIIEncoding().GetBytes(data.ToString());
                 wrq.ContentLength = bytes.Length;
-                using (Stream a = wrq.GetRequestStream())
+                using (Stream requestStream = wrq.GetRequestStream())
                 {
-                    a.Write(bytes, 0, bytes.Length);
+                    requestStream.Write(bytes, 0, bytes.Length);
                 }
             }
 
@@ -131,9 +131,9 @@ namespace melteno.Site.Managers
             {
                 WebResponse wrsp = wrq.GetResponse();
                 Xml = new XmlDocument();
-                using (Stream a = wrsp.GetResponseStream())
+                using (Stream responseStream = wrsp.GetResponseStream())
                 {
-                    using (StreamReader sr = new StreamReader(a))
+                    using (StreamReader sr = new StreamReader(responseStream))
                     {
                         string data = sr.ReadToEnd();
                         Xml.LoadXml(data);
@@ -167,9 +167,9 @@ namespace melteno.Site.Managers
             if (!string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(password))
                 WebReq.Credentials = new NetworkCredential(userName, password);
 
-            using (Stream a = WebReq.GetRequestStream())
+            using (Stream requestStream = WebReq.GetRequestStream())
             {
-                soapEnvelope.Save(a);
+                soapEnvelope.Save(requestStream);
             }
 
             try
